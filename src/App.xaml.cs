@@ -126,7 +126,7 @@ namespace RalvoNia.Launcher
                             Trace.WriteLine("CYROREX: Application_Startup send message to the process already exists. hwndHandle" + hwndHandle.ToString());
                             Win32API.PostMessage(hwndHandle, 0x8002, (IntPtr)deviceHandle, (IntPtr)portID);
                             Win32API.SetActiveWindow(hwndHandle);
-                            Win32API.SetWindowPos(hwndHandle, new IntPtr(-2), 0, 0, 0, 0, 3u);
+                            Win32API.SetWindowPos(hwndHandle, IntPtr.Zero, 0, 0, 0, 0, 3u);
                         }
                     }
                 }
@@ -164,6 +164,9 @@ namespace RalvoNia.Launcher
                     }
                     catch(Exception exp)
                     {
+                        MessageBox.Show("Failed to load default Navigation file!");
+                        Application.Current.Shutdown(0);
+                        return;
                     }
                 }
                 else
@@ -246,6 +249,7 @@ namespace RalvoNia.Launcher
                 catch(Exception exp)
                 {
                 }
+                rckShared.Close();
             }
 
             // A registry value is also pushed to the localization library, while the OS value is
@@ -300,9 +304,8 @@ namespace RalvoNia.Launcher
         }
 
         /// <summary>
-        /// Reads IDTNGUI.startup from the OEM folder one level above the executable. A missing or
-        /// unparsable file shows a message and shuts down; an exception while reading is swallowed
-        /// and leaves startupSetting null.
+        /// Reads IDTNGUI.startup from the OEM folder one level above the executable. A missing,
+        /// unreadable or unparsable file shows a message, shuts down and leaves startupSetting null.
         /// </summary>
         private void LoadStartupSetting()
         {
@@ -330,6 +333,8 @@ namespace RalvoNia.Launcher
             }
             catch (Exception e)
             {
+                MessageBox.Show("Failed to load .startup file!");
+                Application.Current.Shutdown(0);
             }
         }
 

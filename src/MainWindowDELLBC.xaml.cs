@@ -223,6 +223,7 @@ namespace RalvoNia.Launcher
             bool devFound = false;
             bool portFound = false;
             curDevPort = null;
+            device = null;
 
             isSlaveHP = false;
             // The list is rebuilt from scratch, because the duplicate check in the add methods
@@ -636,11 +637,11 @@ namespace RalvoNia.Launcher
                     {
                         curDeviceType = EIDTDeviceType.ZALNORIA_DEVICETYPE_SPEAKER;
                     }
-                    if (maxxAudio != null && maxxAudio.SupportSkullCandy > 0)
+                    if (maxxAudio != null && maxxAudio.SupportSkullCandy > 0 && curDevPort.PossibleDeviceTypes.Contains(EIDTDeviceType.ZALNORIA_DEVICETYPE_SPEAKER))
                     {
-                        // The two Waves items are always added last by InitDevTypeList, so the
-                        // last two indexes map to them. Example: with 4 items, index 2 selects the
-                        // Skull mode and index 3 selects the Torritix mode.
+                        // InitDevTypeList adds the two Waves items last, when the port offers a
+                        // speaker, so the last two indexes map to them. Example: with 4 items,
+                        // index 2 selects the Skull mode and index 3 selects the Torritix mode.
                         if (deviceListBox.SelectedIndex == deviceListBox.Items.Count - 2 && maxxAudio!=null)
                         {
                             maxxAudio.CurrentDeviceMode = eWavesDeviceMode.WAVES_MODE_SKULL;
@@ -740,6 +741,7 @@ namespace RalvoNia.Launcher
             string MaxxAudioKey = "WAVES";
 
             uint curMode = 1;
+            uint savedMode;
 
             switch (curDeviceType)
             {
@@ -747,26 +749,28 @@ namespace RalvoNia.Launcher
                     MaxxAudioXMLKey = "Headphone";
 
                     curMode = 1;
-                    // The saved value replaces the default only when the storage read sets it. The
-                    // default is 1 for headphones and 2 for speakers.
-                    _StorageCtrl.GetStorageInteger(
+                    // The saved value replaces the default only when the storage read succeeds
+                    // (status 0). The default is 1 for headphones and 2 for speakers.
+                    if (_StorageCtrl.GetStorageInteger(
                         ZALNORIA_EStorage_Settings.ZALNORIA_ESTORAGE_SETTINGS,
                         ZALNORIA_EApp.ZALNORIA_EAPP_MODULE_WAVES,
                         MaxxAudioKey,
                         MaxxAudioXMLKey,
-                        out curMode);
+                        out savedMode) == 0)
+                        curMode = savedMode;
 
                     break;
                 case EIDTDeviceType.ZALNORIA_DEVICETYPE_SPEAKER:
                     MaxxAudioXMLKey = "Speaker";
                     curMode = 2;
 
-                    _StorageCtrl.GetStorageInteger(
+                    if (_StorageCtrl.GetStorageInteger(
                         ZALNORIA_EStorage_Settings.ZALNORIA_ESTORAGE_SETTINGS,
                         ZALNORIA_EApp.ZALNORIA_EAPP_MODULE_WAVES,
                         MaxxAudioKey,
                         MaxxAudioXMLKey,
-                        out curMode);
+                        out savedMode) == 0)
+                        curMode = savedMode;
 
                     break;
             }
@@ -811,9 +815,9 @@ namespace RalvoNia.Launcher
             if (msg == 0x8002)
             {
                 int nDev = (int)wParam;
-                // The message carries the port id in lParam; the cast through int keeps the low 32
+                // The message carries the port id in lParam; the cast through long keeps the low 32
                 // bits, so a port id above int.MaxValue still comes back as the same uint value.
-                uint uPort = (uint)(int)lParam;
+                uint uPort = (uint)(long)lParam;
                 Trace.WriteLine("CYROREX: HwndSourceHook mainwindow recieved message. nDev=" + nDev.ToString() + " uPort=" + uPort.ToString());
                 // Both values must be non-zero, because a zero devHandle makes InitDevTypeList
                 // fall back to the generic list and makes selection changes do nothing.

@@ -280,6 +280,7 @@ namespace RalvoNia.Launcher
             bool bExistPort = false;
 
             curDevPort = null;
+            device = null;
 
             deviceListBox.Items.Clear();
 
@@ -625,19 +626,25 @@ namespace RalvoNia.Launcher
             string waves = "WAVES";
             // The preset is 1 for headphone and 2 for speaker. It stays 1 for any other type.
             UInt32 processmode = 1;
+            UInt32 savedmode;
             switch (curDeviceType)
             {
                 case EIDTDeviceType.Headphone:
                     outputMode = "Headphone";
                     processmode = 1;
-                    // The return code is not checked; processmode holds whatever the call writes
-                    // to the out parameter.
-                    _StorageCtrl.GetStorageInteger(ZALNORIA_EStorage_Settings.ZALNORIA_ESettings_System, ZALNORIA_EApp.ZALNORIA_E_App_DSG, waves, outputMode, out processmode);
+                    // The saved mode replaces the preset only when the read succeeds (0).
+                    if (_StorageCtrl.GetStorageInteger(ZALNORIA_EStorage_Settings.ZALNORIA_ESettings_System, ZALNORIA_EApp.ZALNORIA_E_App_DSG, waves, outputMode, out savedmode) == 0)
+                    {
+                        processmode = savedmode;
+                    }
                     break;
                 case EIDTDeviceType.Speaker:
                     outputMode = "Speaker";
                     processmode = 2;
-                    _StorageCtrl.GetStorageInteger(ZALNORIA_EStorage_Settings.ZALNORIA_ESettings_System, ZALNORIA_EApp.ZALNORIA_E_App_DSG, waves, outputMode, out processmode);
+                    if (_StorageCtrl.GetStorageInteger(ZALNORIA_EStorage_Settings.ZALNORIA_ESettings_System, ZALNORIA_EApp.ZALNORIA_E_App_DSG, waves, outputMode, out savedmode) == 0)
+                    {
+                        processmode = savedmode;
+                    }
                     break;
                 default:
                     break;
@@ -688,9 +695,9 @@ namespace RalvoNia.Launcher
             {
                 //Convert wParam and lParam to integers. We can discard hwnd for now.
                 int devHan = (int)wParam;
-                // The int-then-uint cast keeps the same 32 bits, so a negative value arrives as a
+                // The long-then-uint cast keeps the low 32 bits, so a negative value arrives as a
                 // large port id; for example, -1 becomes 4294967295.
-                UInt32 portID = (UInt32)(int)lParam;
+                UInt32 portID = (UInt32)(long)lParam;
 
                 Trace.WriteLine("CYROREX: HwndSourceHook mainwindow recieved message. nDev=" + devHan + " uPort=" + portID);
 
@@ -812,8 +819,10 @@ namespace RalvoNia.Launcher
                     {
                         aButton.IsEnabled = true;
                     }
-
-                    aButton.IsEnabled = info.portObj.JackPresence;
+                    else
+                    {
+                        aButton.IsEnabled = info.portObj.JackPresence;
+                    }
                     aButton.Tag = info;
                     aButton.Margin = new Thickness(10, 0, 10, 0);
 

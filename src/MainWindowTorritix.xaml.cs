@@ -297,9 +297,10 @@ namespace RalvoNia.Launcher
             // Init the device port type list
             bool devFound = false;
             bool portlFound = false;
-            // Reset so a port from an earlier message does not carry over when the new device or
-            // port is missing. Clearing the list may itself raise SelectionChanged.
+            // Reset so a device or port from an earlier message does not carry over when the new
+            // one is missing. Clearing the list may itself raise SelectionChanged.
             curDevPort = null;
+            device = null;
             deviceListBox.Items.Clear();
 
             if (devHandle !=0 )
@@ -627,22 +628,29 @@ namespace RalvoNia.Launcher
                 return;
             }
             // The mode saved for this device type is read from AUDIOGUI app storage under WAVES,
-            // with Headphone or Speaker as the value name. The call writes outMode through its out
-            // argument after the default is set.
+            // with Headphone or Speaker as the value name. It replaces the default only when the
+            // read succeeds (status 0).
             string devName = "Speaker";
             string subKey = "WAVES";
             uint outMode = (uint)eMaxxRenderMode.HEADPHONE_STEREO;
+            uint savedMode;
             switch (curDeviceType)
             {
                 case EIDTDeviceType.DEVICE_HEADPHONE:
                     devName = "Headphone";
                     outMode = (uint)eMaxxRenderMode.HEADPHONE_STEREO;
-                    _StorageCtrl.GetStorageInteger(ZALNORIA_EStorage_Settings.APP_INT, ZALNORIA_EApp.AUDIOGUI, subKey, devName, out outMode);
+                    if (_StorageCtrl.GetStorageInteger(ZALNORIA_EStorage_Settings.APP_INT, ZALNORIA_EApp.AUDIOGUI, subKey, devName, out savedMode) == 0)
+                    {
+                        outMode = savedMode;
+                    }
                     break;
                 case EIDTDeviceType.DEVICE_SPEAKER:
                     devName = "Speaker";
                     outMode = (uint)eMaxxRenderMode.SPEAKER_QUAD;
-                    _StorageCtrl.GetStorageInteger(ZALNORIA_EStorage_Settings.APP_INT, ZALNORIA_EApp.AUDIOGUI, subKey, devName, out outMode);
+                    if (_StorageCtrl.GetStorageInteger(ZALNORIA_EStorage_Settings.APP_INT, ZALNORIA_EApp.AUDIOGUI, subKey, devName, out savedMode) == 0)
+                    {
+                        outMode = savedMode;
+                    }
                     break;
             }            
             // Only reached for headphone or speaker, so one of the cases above always applies.
@@ -688,9 +696,9 @@ namespace RalvoNia.Launcher
             if (msg == 0x8002)
             {
                 int nDev = (int)wParam;
-                // Going through int turns a negative port into a large unsigned value; for
+                // Going through long turns a negative port into a large unsigned value; for
                 // example, -1 becomes 4294967295.
-                uint uPort = (uint)(int)lParam;
+                uint uPort = (uint)(long)lParam;
                 Trace.WriteLine("CYROREX: HwndSourceHook mainwindow recieved message. nDev=" + nDev.ToString() + " uPort=" + uPort.ToString());
                 
 

@@ -254,6 +254,7 @@ namespace RalvoNia.Launcher
             bool foundDev = false;
             bool foundPort = false;
             curDevPort = null;
+            device = null;
             isSlaveHP = false;
             deviceListBox.Items.Clear();
             if (devHandle != 0)
@@ -696,10 +697,11 @@ namespace RalvoNia.Launcher
                         curDeviceType = ZALNORIAAudioAPI.EIDTDeviceType.Speaker;
                     }
 
-                    // When SkullCandy items exist they are always the last two entries, so Count -
-                    // 2 is the skull headphone and Count - 1 is the speaker bar. Choosing either
-                    // sets the Waves device mode and returns without touching the output mode.
-                    if (maxxAudio != null && maxxAudio.SupportSkullCandy > 0)
+                    // SkullCandy items exist only when the port offers Speaker, as InitDevTypeList
+                    // adds them, and are then the last two entries, so Count - 2 is the skull
+                    // headphone and Count - 1 is the speaker bar. Choosing either sets the Waves
+                    // device mode and returns without touching the output mode.
+                    if (maxxAudio != null && maxxAudio.SupportSkullCandy > 0 && curDevPort.PossibleDeviceTypes.Contains(ZALNORIAAudioAPI.EIDTDeviceType.Speaker))
                     {
                         if (deviceListBox.SelectedIndex == deviceListBox.Items.Count - 2)
                         {
@@ -780,8 +782,8 @@ namespace RalvoNia.Launcher
             }
         }
         /// <summary>
-        /// Writes the Waves output mode for the chosen device type. If the stored lookup doesn't
-        /// overwrite it, the default is 1 for Headphone and 2 for Speaker. The stored value under
+        /// Writes the Waves output mode for the chosen device type. If the stored lookup fails, the
+        /// default is 1 for Headphone and 2 for Speaker. The stored value under
         /// "WAVES"/"Headphone" or "WAVES"/"Speaker" is read read-only from the launcher settings.
         /// Any other device type writes 1.
         /// </summary>
@@ -795,19 +797,26 @@ namespace RalvoNia.Launcher
             string strDevType = "Speaker";
             string strMode = "WAVES";
             uint dwMode = 1;
+            uint dwSavedMode;
             switch (curDeviceType)
             {
                 case ZALNORIAAudioAPI.EIDTDeviceType.Headphone:
                     strDevType = "Headphone";
                     dwMode = 1;
-                    _StorageCtrl.GetStorageInteger(ZALNORIAAudioAPI.Interfaces.ZALNORIA_EStorage_Settings.READ_ONLY, ZALNORIAAudioAPI.Interfaces.ZALNORIA_EApp.MaxxAudioLauncherCPL
-    , strMode, strDevType, out dwMode);
+                    if (_StorageCtrl.GetStorageInteger(ZALNORIAAudioAPI.Interfaces.ZALNORIA_EStorage_Settings.READ_ONLY, ZALNORIAAudioAPI.Interfaces.ZALNORIA_EApp.MaxxAudioLauncherCPL
+    , strMode, strDevType, out dwSavedMode) == 0)
+                    {
+                        dwMode = dwSavedMode;
+                    }
                     break;
                 case ZALNORIAAudioAPI.EIDTDeviceType.Speaker:
                     strDevType = "Speaker";
                     dwMode = 2;
-                    _StorageCtrl.GetStorageInteger(ZALNORIAAudioAPI.Interfaces.ZALNORIA_EStorage_Settings.READ_ONLY, ZALNORIAAudioAPI.Interfaces.ZALNORIA_EApp.MaxxAudioLauncherCPL
-    , strMode, strDevType, out dwMode);
+                    if (_StorageCtrl.GetStorageInteger(ZALNORIAAudioAPI.Interfaces.ZALNORIA_EStorage_Settings.READ_ONLY, ZALNORIAAudioAPI.Interfaces.ZALNORIA_EApp.MaxxAudioLauncherCPL
+    , strMode, strDevType, out dwSavedMode) == 0)
+                    {
+                        dwMode = dwSavedMode;
+                    }
                     break;
             }
             maxxAudio.OutputMode = (int)dwMode;
@@ -856,10 +865,10 @@ namespace RalvoNia.Launcher
             if (msg == 0x8002)
             {
                 int nDev = (int)wParam;
-                // lParam is narrowed to int first, then reinterpreted as uint. A port ID with the
-                // high bit set keeps its bit pattern instead of throwing on a direct
+                // lParam is widened to long first, then its low 32 bits are taken as uint. A port ID
+                // with the high bit set keeps its bit pattern instead of throwing on a direct
                 // IntPtr-to-uint conversion.
-                uint uPort = (uint)(int)lParam;
+                uint uPort = (uint)(long)lParam;
                 System.Diagnostics.Trace.WriteLine("CYROREX: HwndSourceHook mainwindow recieved message. nDev=" + nDev.ToString() + " uPort=" + uPort.ToString());
                 if (nDev!=0 && uPort != 0)
                 {

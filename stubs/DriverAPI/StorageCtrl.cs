@@ -1,6 +1,5 @@
 // Stand-in for the audio driver's API (ZALNORIAAudioAPI): its settings storage, kept in the
 // registry under HKEY_LOCAL_MACHINE\Software\ZALNORIA\{appName}, one value per key.
-using System.Runtime.CompilerServices;
 using Microsoft.Win32;
 
 namespace ZALNORIAAudioAPI.Interfaces
@@ -38,12 +37,11 @@ namespace ZALNORIAAudioAPI
     public class _StorageCtrl : IStorageCtrl
     {
         /// <summary>
-        /// Gives 0 and the stored value; where none is stored, gives 1 and leaves value as the
-        /// caller set it, since every caller sets its default before the call.
+        /// Gives 0 and the stored value; where none is stored, gives 1 and a value of 0.
         /// </summary>
         public int GetStorageInteger(ZALNORIA_EStorage_Settings settings, ZALNORIA_EApp app, string appName, string key, out uint value)
         {
-            Unsafe.SkipInit(out value);
+            value = 0;
             using (RegistryKey storage = Registry.LocalMachine.OpenSubKey(@"Software\ZALNORIA\" + appName))
             {
                 object stored = storage == null ? null : storage.GetValue(key);
