@@ -322,7 +322,6 @@ namespace RalvoNia.Launcher
                         foreach (EIDTDeviceType devType in curDevPort.PossibleDeviceTypes)
                         {
                             addDevTypeItem(devType, curDevPort.JackSequence, true, curDevPort.PossibleDeviceTypesNameLocId[idx1++]);
-                            continue;
                         }
                     }
                     else
@@ -534,7 +533,6 @@ namespace RalvoNia.Launcher
             {
                 deviceListBox.SelectedIndex = itemIdx;
             }
-            return;
         }
 
         private void deviceListBox_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -617,7 +617,7 @@ namespace RalvoNia.Launcher
                 {
                     _RawStorageCtrl = new ZALNORIAAudioAPI._StorageCtrl() as ZALNORIAAudioAPI.Interfaces.IStorageCtrl;
                 }
-                return (ZALNORIAAudioAPI.Interfaces.IStorageCtrl)_RawStorageCtrl;
+                return _RawStorageCtrl;
             }
         }
         private ZALNORIAAudioAPI.Interfaces.IStorageCtrl _RawStorageCtrl;
@@ -671,7 +671,7 @@ namespace RalvoNia.Launcher
                     nSRSMode =(int) eSRSMode.stereo_headphone;
                     break;
                 case EIDTDeviceType.DEVICE_SPEAKER:
-                    nSRSMode = (int)eSRSMode.stereo_speaker;;
+                    nSRSMode = (int)eSRSMode.stereo_speaker;
                     break;
             }
 

@@ -223,7 +223,6 @@ namespace RalvoNia.Launcher
             }
             catch (Exception ex)
             {
-                ;
             }
 
 			System.Windows.Interop.WindowInteropHelper wih = new System.Windows.Interop.WindowInteropHelper(this);
