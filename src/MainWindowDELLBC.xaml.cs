@@ -231,104 +231,102 @@ namespace RalvoNia.Launcher
             deviceListBox.Items.Clear();
             if (devHandle != 0)
             {
+                for (int i = 0; i < ObjectProvider.Instance.ZALNORIADeviceEnumerator.CommonParts.AllDeviceList.Count; i++)
                 {
-                    for (int i = 0; i < ObjectProvider.Instance.ZALNORIADeviceEnumerator.CommonParts.AllDeviceList.Count; i++)
+                    if (ObjectProvider.Instance.ZALNORIADeviceEnumerator.CommonParts.AllDeviceList[i].DeviceHandle == devHandle)
                     {
-                        if (ObjectProvider.Instance.ZALNORIADeviceEnumerator.CommonParts.AllDeviceList[i].DeviceHandle == devHandle)
-                        {
-                            device = ObjectProvider.Instance.ZALNORIADeviceEnumerator.CommonParts.AllDeviceList[i];
-                            devFound = true;
-                            break;
-                        }
+                        device = ObjectProvider.Instance.ZALNORIADeviceEnumerator.CommonParts.AllDeviceList[i];
+                        devFound = true;
+                        break;
                     }
-                    for (int i = 0; i < ObjectProvider.Instance.ZALNORIADeviceEnumerator.Ports.Count; i++)
+                }
+                for (int i = 0; i < ObjectProvider.Instance.ZALNORIADeviceEnumerator.Ports.Count; i++)
+                {
+                    if (ObjectProvider.Instance.ZALNORIADeviceEnumerator.Ports[i].ID == portID)
                     {
-                        if (ObjectProvider.Instance.ZALNORIADeviceEnumerator.Ports[i].ID == portID)
-                        {
-                            portFound = true;
-                            curDevPort = ObjectProvider.Instance.ZALNORIADeviceEnumerator.Ports[i];
+                        portFound = true;
+                        curDevPort = ObjectProvider.Instance.ZALNORIADeviceEnumerator.Ports[i];
 
-                            // Jack sequence 0xf on a headphone port marks it as a slave headphone,
-                            // whose effective type is then taken from the Waves output mode rather
-                            // than from the port.
-                            if (curDevPort.JackSequence == 0xf && curDevPort.DeviceType == EIDTDeviceType.ZALNORIA_DEVICETYPE_HP)
-                            {
-                                isSlaveHP = true;
-                            }
-                            break;
+                        // Jack sequence 0xf on a headphone port marks it as a slave headphone,
+                        // whose effective type is then taken from the Waves output mode rather
+                        // than from the port.
+                        if (curDevPort.JackSequence == 0xf && curDevPort.DeviceType == EIDTDeviceType.ZALNORIA_DEVICETYPE_HP)
+                        {
+                            isSlaveHP = true;
                         }
+                        break;
                     }
+                }
 
-                    if (devFound == true)
+                if (devFound == true)
+                {
+                    if (portFound == true && curDevPort != null)
                     {
-                        if (portFound == true && curDevPort != null)
+                        if (isSlaveHP == true)
                         {
-                            if (isSlaveHP == true)
+                            if (maxxAudio != null)
                             {
-                                if (maxxAudio != null)
+                                // Even output modes are treated as speaker and odd modes as
+                                // headphone; a mode outside 0 to 6 leaves curDeviceType at its
+                                // previous value.
+                                switch (maxxAudio.OutputMode)
                                 {
-                                    // Even output modes are treated as speaker and odd modes as
-                                    // headphone; a mode outside 0 to 6 leaves curDeviceType at its
-                                    // previous value.
-                                    switch (maxxAudio.OutputMode)
-                                    {
-                                        case 0:
-                                        case 2:
-                                        case 4:
-                                        case 6:
-                                            curDeviceType = EIDTDeviceType.ZALNORIA_DEVICETYPE_SPEAKER;
-                                            break;
-                                        case 1:
-                                        case 3:
-                                        case 5:
-                                            curDeviceType = EIDTDeviceType.ZALNORIA_DEVICETYPE_HP;
-                                            break;
-                                    }
-                                }
-                                else
-                                {
-                                    curDeviceType = curDevPort.DeviceType;
+                                    case 0:
+                                    case 2:
+                                    case 4:
+                                    case 6:
+                                        curDeviceType = EIDTDeviceType.ZALNORIA_DEVICETYPE_SPEAKER;
+                                        break;
+                                    case 1:
+                                    case 3:
+                                    case 5:
+                                        curDeviceType = EIDTDeviceType.ZALNORIA_DEVICETYPE_HP;
+                                        break;
                                 }
                             }
                             else
                             {
                                 curDeviceType = curDevPort.DeviceType;
                             }
-
-                            int i = 0;
-                            int countSpeaker = 0;
-
-                            foreach (EIDTDeviceType devType in curDevPort.PossibleDeviceTypes)
-                            {
-                                if (devType == EIDTDeviceType.ZALNORIA_DEVICETYPE_SPEAKER)
-                                    countSpeaker ++;
-                                // PossibleDeviceTypesNameLocId is indexed in parallel with
-                                // PossibleDeviceTypes, so both must have the same length or the
-                                // index runs past the end.
-                                addDevTypeItem(devType, curDevPort.JackSequence, true, curDevPort.PossibleDeviceTypesNameLocId[i++]);
-                            }
-
-                            //最后再加替换的类型
-                            if (maxxAudio != null && (maxxAudio.SupportSkullCandy > 0) && (countSpeaker > 0))
-                            {
-                                addSkullDevTypeItem(eWavesDeviceMode.WAVES_MODE_SKULL, true, "IDS_JACK_SKULLHP");
-                                addSkullDevTypeItem(eWavesDeviceMode.WAVES_MODE_TORRITIX, true, "IDS_JACK_DELLSPEAKER");
-                            }
                         }
                         else
                         {
-                            // A device or port that cannot be found still gets headphone and
-                            // speaker entries, but they are added disabled so that no choice can
-                            // be applied.
-                            addDevTypeItem(EIDTDeviceType.ZALNORIA_DEVICETYPE_HP, 0, false, "IDS_JACK_HP");
-                            addDevTypeItem(EIDTDeviceType.ZALNORIA_DEVICETYPE_SPEAKER, 0, false, "IDS_SPEAKER_BOX");
+                            curDeviceType = curDevPort.DeviceType;
+                        }
+
+                        int i = 0;
+                        int countSpeaker = 0;
+
+                        foreach (EIDTDeviceType devType in curDevPort.PossibleDeviceTypes)
+                        {
+                            if (devType == EIDTDeviceType.ZALNORIA_DEVICETYPE_SPEAKER)
+                                countSpeaker ++;
+                            // PossibleDeviceTypesNameLocId is indexed in parallel with
+                            // PossibleDeviceTypes, so both must have the same length or the
+                            // index runs past the end.
+                            addDevTypeItem(devType, curDevPort.JackSequence, true, curDevPort.PossibleDeviceTypesNameLocId[i++]);
+                        }
+
+                        //最后再加替换的类型
+                        if (maxxAudio != null && (maxxAudio.SupportSkullCandy > 0) && (countSpeaker > 0))
+                        {
+                            addSkullDevTypeItem(eWavesDeviceMode.WAVES_MODE_SKULL, true, "IDS_JACK_SKULLHP");
+                            addSkullDevTypeItem(eWavesDeviceMode.WAVES_MODE_TORRITIX, true, "IDS_JACK_DELLSPEAKER");
                         }
                     }
                     else
                     {
+                        // A device or port that cannot be found still gets headphone and
+                        // speaker entries, but they are added disabled so that no choice can
+                        // be applied.
                         addDevTypeItem(EIDTDeviceType.ZALNORIA_DEVICETYPE_HP, 0, false, "IDS_JACK_HP");
                         addDevTypeItem(EIDTDeviceType.ZALNORIA_DEVICETYPE_SPEAKER, 0, false, "IDS_SPEAKER_BOX");
                     }
+                }
+                else
+                {
+                    addDevTypeItem(EIDTDeviceType.ZALNORIA_DEVICETYPE_HP, 0, false, "IDS_JACK_HP");
+                    addDevTypeItem(EIDTDeviceType.ZALNORIA_DEVICETYPE_SPEAKER, 0, false, "IDS_SPEAKER_BOX");
                 }
             }
             else
@@ -378,54 +376,47 @@ namespace RalvoNia.Launcher
             item.Tag = devNameID;
             item.IsEnabled = bEnabled;
 
+            //template从资源中查找(把代码放置该代码段前执行主线程会产生异常)
+            try
             {
-                {   //template从资源中查找(把代码放置该代码段前执行主线程会产生异常)
-                    {
-                        try
-                        {
-                            //从前边参数上下文得到加载哪个DataTemplate，加载。
-                            string dataTemplate;
-                            switch (nSkullDevType)
-                            {
-                                case eWavesDeviceMode.WAVES_MODE_SKULL:
-                                    dataTemplate = "DataTemplate_SkullyHp";
-                                    break;
-                                case eWavesDeviceMode.WAVES_MODE_TORRITIX:
-                                    dataTemplate = "DataTemplate_TorritixSpeaker";
-                                    break;
-                                default:
-                                    dataTemplate = "DataTemplate_OtherDevice";
-                                    break;
-                            }
-                            // If the template is missing, the exception is swallowed and the item
-                            // is still added, only without content.
-                            DataTemplate template = Application.Current.FindResource(dataTemplate) as DataTemplate;
-                            item.Content = template.LoadContent();
-                            StackPanel stackPanel = item.Content as StackPanel;
-                            //寻找Text控件
-                            TextBlock textblock = GUIHelper.FindChild<TextBlock>(stackPanel, null);
-                            if (textblock != null)
-                            {
-                                textblock.Text = App.LoadString(devNameID);
-                            }
-                        }
-                        catch (System.Exception ex) { }
-                    }
+                //从前边参数上下文得到加载哪个DataTemplate，加载。
+                string dataTemplate;
+                switch (nSkullDevType)
+                {
+                    case eWavesDeviceMode.WAVES_MODE_SKULL:
+                        dataTemplate = "DataTemplate_SkullyHp";
+                        break;
+                    case eWavesDeviceMode.WAVES_MODE_TORRITIX:
+                        dataTemplate = "DataTemplate_TorritixSpeaker";
+                        break;
+                    default:
+                        dataTemplate = "DataTemplate_OtherDevice";
+                        break;
+                }
+                // If the template is missing, the exception is swallowed and the item
+                // is still added, only without content.
+                DataTemplate template = Application.Current.FindResource(dataTemplate) as DataTemplate;
+                item.Content = template.LoadContent();
+                StackPanel stackPanel = item.Content as StackPanel;
+                //寻找Text控件
+                TextBlock textblock = GUIHelper.FindChild<TextBlock>(stackPanel, null);
+                if (textblock != null)
+                {
+                    textblock.Text = App.LoadString(devNameID);
+                }
+            }
+            catch (System.Exception ex) { }
 
-                    index = deviceListBox.Items.Add(item);
-                    //相对应的就选中
-                    { 
-                        if (maxxAudio != null)
-                        {
-                            // The Waves item is selected when it matches the current device mode,
-                            // and this can replace a selection made earlier from curDeviceType.
-                            if((maxxAudio.CurrentDeviceMode == nSkullDevType)
-                             && (index >= 0))
-                            {
-                                deviceListBox.SelectedIndex = index;
-                            }
-                        }
-                    }
+            index = deviceListBox.Items.Add(item);
+            //相对应的就选中
+            if (maxxAudio != null)
+            {
+                // The Waves item is selected when it matches the current device mode,
+                // and this can replace a selection made earlier from curDeviceType.
+                if((maxxAudio.CurrentDeviceMode == nSkullDevType)
+                 && (index >= 0))
+                {
+                    deviceListBox.SelectedIndex = index;
                 }
             }
         }
@@ -531,68 +522,61 @@ namespace RalvoNia.Launcher
             item.Tag = devNameID; 
             item.IsEnabled = bEnabled;
 
+            //template从资源中查找(把代码放置该代码段前执行主线程会产生异常)
+            try
             {
-                {   //template从资源中查找(把代码放置该代码段前执行主线程会产生异常)
-                    {
-                        try
+                //从前边参数上下文得到加载哪个DataTemplate，加载。
+                string dataTemplate;
+                switch (devType)
+                {
+                    case EIDTDeviceType.ZALNORIA_DEVICETYPE_LINEIN:
                         {
-                            //从前边参数上下文得到加载哪个DataTemplate，加载。
-                            string dataTemplate;
-                            switch (devType)
-                            {
-                                case EIDTDeviceType.ZALNORIA_DEVICETYPE_LINEIN:
-                                    {
-                                        dataTemplate = "DataTemplate_Linein";
-                                    }
-                                    break;
-                                case EIDTDeviceType.ZALNORIA_DEVICETYPE_MIC:
-                                    {
-                                        dataTemplate = "DataTemplate_Mic";
-                                    }
-                                    break;
-                                case EIDTDeviceType.ZALNORIA_DEVICETYPE_HP:
-                                    {
-                                        dataTemplate = "DataTemplate_Headphone";
-                                    }
-                                    break;
-                                case EIDTDeviceType.ZALNORIA_DEVICETYPE_SPEAKER:
-                                case EIDTDeviceType.ZALNORIA_DEVICETYPE_UNSEL_SPEAKER:
-                                    {
-                                        dataTemplate = "DataTemplate_Speaker";
-                                    }
-                                    break;
-                                case EIDTDeviceType.ZALNORIA_DEVICETYPE_OTHER:
-                                case EIDTDeviceType.ZALNORIA_DEVICETYPE_SPDIF:
-                                default:
-                                    {
-                                        dataTemplate = "DataTemplate_OtherDevice";
-                                    }
-                                    break;
-                            }
-                            DataTemplate template = Application.Current.FindResource(dataTemplate) as DataTemplate;
-                            item.Content = template.LoadContent();
-                            StackPanel stackPanel = item.Content as StackPanel;
-                            //寻找Text控件
-                            TextBlock textblock = GUIHelper.FindChild<TextBlock>(stackPanel, null);
-                            if (textblock != null)
-                            {
-                                textblock.Text = App.LoadString(devNameID);
-                            }
+                            dataTemplate = "DataTemplate_Linein";
                         }
-                        catch (System.Exception ex) { }
-                    }
-
-                    index = deviceListBox.Items.Add(item);
-                    //相对应的就选中
-                    {
-                        // Every item whose type matches is selected in turn, so the last matching
-                        // item added is the one that stays selected.
-                        if (curDeviceType == devType && index >= 0)
+                        break;
+                    case EIDTDeviceType.ZALNORIA_DEVICETYPE_MIC:
                         {
-                            deviceListBox.SelectedIndex = index;
+                            dataTemplate = "DataTemplate_Mic";
                         }
-                    }
+                        break;
+                    case EIDTDeviceType.ZALNORIA_DEVICETYPE_HP:
+                        {
+                            dataTemplate = "DataTemplate_Headphone";
+                        }
+                        break;
+                    case EIDTDeviceType.ZALNORIA_DEVICETYPE_SPEAKER:
+                    case EIDTDeviceType.ZALNORIA_DEVICETYPE_UNSEL_SPEAKER:
+                        {
+                            dataTemplate = "DataTemplate_Speaker";
+                        }
+                        break;
+                    case EIDTDeviceType.ZALNORIA_DEVICETYPE_OTHER:
+                    case EIDTDeviceType.ZALNORIA_DEVICETYPE_SPDIF:
+                    default:
+                        {
+                            dataTemplate = "DataTemplate_OtherDevice";
+                        }
+                        break;
                 }
+                DataTemplate template = Application.Current.FindResource(dataTemplate) as DataTemplate;
+                item.Content = template.LoadContent();
+                StackPanel stackPanel = item.Content as StackPanel;
+                //寻找Text控件
+                TextBlock textblock = GUIHelper.FindChild<TextBlock>(stackPanel, null);
+                if (textblock != null)
+                {
+                    textblock.Text = App.LoadString(devNameID);
+                }
+            }
+            catch (System.Exception ex) { }
+
+            index = deviceListBox.Items.Add(item);
+            //相对应的就选中
+            // Every item whose type matches is selected in turn, so the last matching
+            // item added is the one that stays selected.
+            if (curDeviceType == devType && index >= 0)
+            {
+                deviceListBox.SelectedIndex = index;
             }
         }
 

@@ -509,60 +509,52 @@ namespace RalvoNia.Launcher
             optItem.Tag = devNameID;
             optItem.IsEnabled = bEnabled;
 
+            try
             {
+                string strNewContentResource;
+                switch (devType)
                 {
-                    {
-                        {
-                            try
-                            {
-                                string strNewContentResource;
-                                switch (devType)
-                                {
-                                    case ZALNORIAAudioAPI.EIDTDeviceType.LineIn:
-                                        strNewContentResource = "DataTemplate_Linein";
-                                        break;
-                                    case ZALNORIAAudioAPI.EIDTDeviceType.MicIn:
-                                        strNewContentResource = "DataTemplate_Mic";
-                                        break;
-                                    case ZALNORIAAudioAPI.EIDTDeviceType.Headphone:
-                                        strNewContentResource = "DataTemplate_Headphone";
-                                        break;
-                                    case ZALNORIAAudioAPI.EIDTDeviceType.LineOut:
-                                    case ZALNORIAAudioAPI.EIDTDeviceType.Speaker:
-                                        strNewContentResource = "DataTemplate_Speaker";
-                                        break;
-                                    case ZALNORIAAudioAPI.EIDTDeviceType.CD:
-                                    case ZALNORIAAudioAPI.EIDTDeviceType.Aux:
-                                    default:
-                                        strNewContentResource = "DataTemplate_OtherDevice";
-                                        break;
-                                }
-
-                                // If the template or its content is missing, the exception is
-                                // swallowed and the item is still added, with empty content.
-                                DataTemplate dt = System.Windows.Application.Current.FindResource(strNewContentResource) as DataTemplate;
-                                optItem.Content = dt.LoadContent();
-    
-                                //find the text and set it to localized string
-                                StackPanel sp = optItem.Content as StackPanel;
-                                TextBlock textblock = GUIHelper.FindChild<TextBlock>(sp, null);
-                                if (textblock != null)
-                                {
-                                    textblock.Text = App.LoadString(devNameID);
-                                }
-                            }
-                            catch (Exception ex)
-                            {
-                            }
-
-                            index = this.deviceListBox.Items.Add(optItem);
-                            if (curDeviceType == devType && index >= 0)
-                            {
-                                this.deviceListBox.SelectedIndex = index;
-                            }
-                        }
-                    }
+                    case ZALNORIAAudioAPI.EIDTDeviceType.LineIn:
+                        strNewContentResource = "DataTemplate_Linein";
+                        break;
+                    case ZALNORIAAudioAPI.EIDTDeviceType.MicIn:
+                        strNewContentResource = "DataTemplate_Mic";
+                        break;
+                    case ZALNORIAAudioAPI.EIDTDeviceType.Headphone:
+                        strNewContentResource = "DataTemplate_Headphone";
+                        break;
+                    case ZALNORIAAudioAPI.EIDTDeviceType.LineOut:
+                    case ZALNORIAAudioAPI.EIDTDeviceType.Speaker:
+                        strNewContentResource = "DataTemplate_Speaker";
+                        break;
+                    case ZALNORIAAudioAPI.EIDTDeviceType.CD:
+                    case ZALNORIAAudioAPI.EIDTDeviceType.Aux:
+                    default:
+                        strNewContentResource = "DataTemplate_OtherDevice";
+                        break;
                 }
+
+                // If the template or its content is missing, the exception is
+                // swallowed and the item is still added, with empty content.
+                DataTemplate dt = System.Windows.Application.Current.FindResource(strNewContentResource) as DataTemplate;
+                optItem.Content = dt.LoadContent();
+
+                //find the text and set it to localized string
+                StackPanel sp = optItem.Content as StackPanel;
+                TextBlock textblock = GUIHelper.FindChild<TextBlock>(sp, null);
+                if (textblock != null)
+                {
+                    textblock.Text = App.LoadString(devNameID);
+                }
+            }
+            catch (Exception ex)
+            {
+            }
+
+            index = this.deviceListBox.Items.Add(optItem);
+            if (curDeviceType == devType && index >= 0)
+            {
+                this.deviceListBox.SelectedIndex = index;
             }
         }
 
@@ -602,52 +594,44 @@ namespace RalvoNia.Launcher
             optItem.Tag = devNameID;
             optItem.IsEnabled = bEnabled;
 
+            try
             {
+                string strNewContentResource;
+                switch (nSkullDevType)
                 {
-                    {
-                        {
-                            try
-                            {
-                                string strNewContentResource;
-                                switch (nSkullDevType)
-                                {
-                                    case ZALNORIAAudioAPI.eWavesDeviceMode.SkullCandyHeadphone:
-                                        strNewContentResource = "DataTemplate_SkullyHp";
-                                        break;
-                                    case ZALNORIAAudioAPI.eWavesDeviceMode.Torritix2SpeakerBarMode:
-                                        strNewContentResource = "DataTemplate_TorritixSpeaker";
-                                        break;
-                                    default:
-                                        strNewContentResource = "DataTemplate_OtherDevice";
-                                        break;
-                                }
+                    case ZALNORIAAudioAPI.eWavesDeviceMode.SkullCandyHeadphone:
+                        strNewContentResource = "DataTemplate_SkullyHp";
+                        break;
+                    case ZALNORIAAudioAPI.eWavesDeviceMode.Torritix2SpeakerBarMode:
+                        strNewContentResource = "DataTemplate_TorritixSpeaker";
+                        break;
+                    default:
+                        strNewContentResource = "DataTemplate_OtherDevice";
+                        break;
+                }
 
-                                DataTemplate dt = System.Windows.Application.Current.FindResource(strNewContentResource) as DataTemplate;
-                                optItem.Content = dt.LoadContent();
+                DataTemplate dt = System.Windows.Application.Current.FindResource(strNewContentResource) as DataTemplate;
+                optItem.Content = dt.LoadContent();
 
-                                //find the text and set it to localized string
-                                StackPanel sp = optItem.Content as StackPanel;
-                                TextBlock textblock = GUIHelper.FindChild<TextBlock>(sp, null);
-                                if (textblock != null)
-                                {
-                                    textblock.Text = App.LoadString(devNameID);
-                                }
-                            }
-                            catch (Exception ex)
-                            {
-                            }
+                //find the text and set it to localized string
+                StackPanel sp = optItem.Content as StackPanel;
+                TextBlock textblock = GUIHelper.FindChild<TextBlock>(sp, null);
+                if (textblock != null)
+                {
+                    textblock.Text = App.LoadString(devNameID);
+                }
+            }
+            catch (Exception ex)
+            {
+            }
 
-                            index = this.deviceListBox.Items.Add(optItem);
-                            if (maxxAudio != null)
-                            {
-                                ZALNORIAAudioAPI.eWavesDeviceMode curSkullDevType = maxxAudio.CurrentDeviceMode;
-                                if (curSkullDevType == nSkullDevType && index >= 0)
-                                {
-                                    this.deviceListBox.SelectedIndex = index;
-                                }
-                            }
-                        }
-                    }
+            index = this.deviceListBox.Items.Add(optItem);
+            if (maxxAudio != null)
+            {
+                ZALNORIAAudioAPI.eWavesDeviceMode curSkullDevType = maxxAudio.CurrentDeviceMode;
+                if (curSkullDevType == nSkullDevType && index >= 0)
+                {
+                    this.deviceListBox.SelectedIndex = index;
                 }
             }
         }
