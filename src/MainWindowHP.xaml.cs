@@ -438,7 +438,7 @@ namespace RalvoNia.Launcher
         {
             ListBoxItem curItem = null;
             int itemIdx = -1;
-            string strPage = "";
+            string dataTemplate = "";
 
             // Analyze device type and get localized string
             if (string.IsNullOrEmpty(devNameID))
@@ -476,39 +476,39 @@ namespace RalvoNia.Launcher
                 {
                     case EIDTDeviceType.LineIn:
                         {
-                            strPage = "DataTemplate_Linein";
+                            dataTemplate = "DataTemplate_Linein";
                             break;
                         }
                     case EIDTDeviceType.MicIn:
                         {
-                            strPage = "DataTemplate_Mic";
+                            dataTemplate = "DataTemplate_Mic";
                             break;
                         }
                     case EIDTDeviceType.Headphone:
                         {
-                            strPage = "DataTemplate_Headphone";
+                            dataTemplate = "DataTemplate_Headphone";
                             break;
                         }
                     case EIDTDeviceType.Speaker:
                     case EIDTDeviceType.Lineout:
                         {
-                            strPage = "DataTemplate_Speaker";
+                            dataTemplate = "DataTemplate_Speaker";
                             break;
                         }
                     case EIDTDeviceType.Spdifout:
                     case EIDTDeviceType.Unknown:
                         {
-                            strPage = "DataTemplate_OtherDevice";
+                            dataTemplate = "DataTemplate_OtherDevice";
                             break;
                         }
                     default:
                         {
-                            strPage = "DataTemplate_OtherDevice";
+                            dataTemplate = "DataTemplate_OtherDevice";
                             break;
                         }
                 }
 
-                DataTemplate template = Application.Current.FindResource(strPage) as DataTemplate;
+                DataTemplate template = Application.Current.FindResource(dataTemplate) as DataTemplate;
                 curItem.Content = template.LoadContent();
                 StackPanel panel = curItem.Content as StackPanel;
                 TextBlock textBlcok = GUIHelper.FindChild<TextBlock>(panel, null);
@@ -656,15 +656,15 @@ namespace RalvoNia.Launcher
             {
                 return;
             }
-            int cFlague = 1;
+            int srsMode = 1;
             switch (curDeviceType)
             {
                 case EIDTDeviceType.Headphone:
                     // The SRS speaker mode is 2 for headphone and 1 for speaker.
-                    cFlague = 2;
+                    srsMode = 2;
                     break;
                 case EIDTDeviceType.Speaker:
-                    cFlague = 1;
+                    srsMode = 1;
                     break;
                 default:
                     break;
@@ -674,12 +674,12 @@ namespace RalvoNia.Launcher
             // else branch.
             if (SRSAPO != null)
             {
-                SRSAPO.SpkModeForPopupWin = cFlague;
+                SRSAPO.SpkModeForPopupWin = srsMode;
                 SRSAPO.SyncSRS();
             }
             else
             {
-                SRSPremium.SpkModeSelected = cFlague;
+                SRSPremium.SpkModeSelected = srsMode;
                 SRSPremium.SyncSRS();
             }
         }
@@ -748,15 +748,15 @@ namespace RalvoNia.Launcher
             if (_ZALNORIAPortMap.SchemaConfig[0].Jack != null
                 && _ZALNORIAPortMap.SchemaConfig[0].Jack.Count > 0)
             {
-                string noImagePanel = "";
+                string jackTemplate = "";
                 ZALNORIAJackInfo info = null;
-                foreach (ZALNORIAJackInfo tipInfo in _ZALNORIAPortMap.SchemaConfig[0].Jack)
+                foreach (ZALNORIAJackInfo jackInfo in _ZALNORIAPortMap.SchemaConfig[0].Jack)
                 {
                     // A jack counts only if its panel index lies within PanelPosition and its port
                     // matches the current port. The last such jack wins.
-                    if (tipInfo.Panel >= 0 && tipInfo.Panel < _ZALNORIAPortMap.PanelPosition.Count && tipInfo.Port == curDevPort.ID)
+                    if (jackInfo.Panel >= 0 && jackInfo.Panel < _ZALNORIAPortMap.PanelPosition.Count && jackInfo.Port == curDevPort.ID)
                     {
-                        info = tipInfo;
+                        info = jackInfo;
                     }
                 }
                 if (info != null)
@@ -766,40 +766,40 @@ namespace RalvoNia.Launcher
                     aButton.Style = Application.Current.TryFindResource("JacksButton") as Style;
                     // Grey is the fallback for minijacks with an unlisted colour and for
                     // connectors that are neither minijack nor S/PDIF.
-                    noImagePanel = "JacksButton_DataTemplate_Grey";
+                    jackTemplate = "JacksButton_DataTemplate_Grey";
                     if (info.portObj.JackConnType == EIDTJackConnector.Minijack)
                     {
                         switch (info.Color)
                         {
                             case EIDTJackColor.Black:
-                                noImagePanel = "JacksButton_DataTemplate_Black";
+                                jackTemplate = "JacksButton_DataTemplate_Black";
                                 break;
                             case EIDTJackColor.Blue:
-                                noImagePanel = "JacksButton_DataTemplate_Blue";
+                                jackTemplate = "JacksButton_DataTemplate_Blue";
                                 break;
                             case EIDTJackColor.Green:
-                                noImagePanel = "JacksButton_DataTemplate_Green";
+                                jackTemplate = "JacksButton_DataTemplate_Green";
                                 break;
                             case EIDTJackColor.Grey:
-                                noImagePanel = "JacksButton_DataTemplate_Grey";
+                                jackTemplate = "JacksButton_DataTemplate_Grey";
                                 break;
                             case EIDTJackColor.Orange:
-                                noImagePanel = "JacksButton_DataTemplate_Orange";
+                                jackTemplate = "JacksButton_DataTemplate_Orange";
                                 break;
                             case EIDTJackColor.Pink:
-                                noImagePanel = "JacksButton_DataTemplate_Pink";
+                                jackTemplate = "JacksButton_DataTemplate_Pink";
                                 break;
                             case EIDTJackColor.Violet:
-                                noImagePanel = "JacksButton_DataTemplate_Violet";
+                                jackTemplate = "JacksButton_DataTemplate_Violet";
                                 break;
                             case EIDTJackColor.Red:
-                                noImagePanel = "JacksButton_DataTemplate_Red";
+                                jackTemplate = "JacksButton_DataTemplate_Red";
                                 break;
                             case EIDTJackColor.White:
-                                noImagePanel = "JacksButton_DataTemplate_White";
+                                jackTemplate = "JacksButton_DataTemplate_White";
                                 break;
                             case EIDTJackColor.Yellow:
-                                noImagePanel = "JacksButton_DataTemplate_Yellow";
+                                jackTemplate = "JacksButton_DataTemplate_Yellow";
                                 break;
                             default:
                                 break;
@@ -807,11 +807,11 @@ namespace RalvoNia.Launcher
                     }
                     else if (info.portObj.JackConnType == EIDTJackConnector.Spdif)
                     {
-                        noImagePanel = "JacksButton_DataTemplate_SPDIF";
+                        jackTemplate = "JacksButton_DataTemplate_SPDIF";
                     }
-                    if (!string.IsNullOrEmpty(noImagePanel))
+                    if (!string.IsNullOrEmpty(jackTemplate))
                     {
-                        aButton.ContentTemplate = Application.Current.TryFindResource(noImagePanel) as DataTemplate;
+                        aButton.ContentTemplate = Application.Current.TryFindResource(jackTemplate) as DataTemplate;
                     }
                     if ((info.portObj.JackType == EIDTJackType.Fixed) || info.portObj.JackPresence)
                     {
@@ -826,22 +826,22 @@ namespace RalvoNia.Launcher
 
                     portInfo.Children.Add(aButton);
                     #region add font
-                    TextBlock textBlock3 = new TextBlock();
-                    textBlock3.Style = Application.Current.TryFindResource("Text_JackPopupDevNotify") as Style;
+                    TextBlock panelTextBlock = new TextBlock();
+                    panelTextBlock.Style = Application.Current.TryFindResource("Text_JackPopupDevNotify") as Style;
                     // info.Panel was range-checked in the loop above, so this index is valid.
                     string gstrLocID = _ZALNORIAPortMap.PanelPosition[info.Panel].LocPanelPosition;
-                    textBlock3.Text = App.LoadString(gstrLocID);
-                    textBlock3.Margin = new Thickness(0, 2, 20, 0);
+                    panelTextBlock.Text = App.LoadString(gstrLocID);
+                    panelTextBlock.Margin = new Thickness(0, 2, 20, 0);
 
-                    portInfo.Children.Add(textBlock3);
+                    portInfo.Children.Add(panelTextBlock);
 
-                    TextBlock textBlock2 = new TextBlock();
-                    textBlock2.Style = Application.Current.TryFindResource("Text_JackPopupDevNotify") as Style;
+                    TextBlock colorTextBlock = new TextBlock();
+                    colorTextBlock.Style = Application.Current.TryFindResource("Text_JackPopupDevNotify") as Style;
                     string colorID = info.strLocColorID;
-                    textBlock2.Text = App.LoadString(colorID);
-                    textBlock2.Margin = new Thickness(0, 2, 0, 0);
+                    colorTextBlock.Text = App.LoadString(colorID);
+                    colorTextBlock.Margin = new Thickness(0, 2, 0, 0);
 
-                    portInfo.Children.Add(textBlock2);
+                    portInfo.Children.Add(colorTextBlock);
                     #endregion
                 }
             }
